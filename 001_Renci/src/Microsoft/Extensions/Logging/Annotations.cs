@@ -183,6 +183,14 @@ namespace Microsoft.Extensions.Logging
     }
 
     /// <summary>
+    /// A logger whose category is the type T. It adds no member to <see cref="ILogger"/>.
+    /// </summary>
+    /// <typeparam name="T">The type.</typeparam>
+    internal interface ILogger<out T> : ILogger
+    {
+    }
+
+    /// <summary>
     /// Factory contract kept to a single method. The typed CreateLogger overloads come from
     /// LoggerFactoryExtensions, which ignore the factory and return a shared NullLogger instance.
     /// </summary>
