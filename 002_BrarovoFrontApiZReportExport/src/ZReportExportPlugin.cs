@@ -9,6 +9,7 @@ namespace Brarovo.Front.Api.ZReportExport
     /// <summary>
     /// Плагин выгрузки z-отчета.
     /// </summary>
+    // Licensing attribute; the module id value is kept as given and is not interpreted here.
     [PluginLicenseModuleId(21055418)]
     public sealed class ZReportExportPlugin : IFrontPlugin
     {
@@ -22,18 +23,27 @@ namespace Brarovo.Front.Api.ZReportExport
         /// <inheritdoc />
         public ZReportExportPlugin()
         {
+            // Registration runs in the constructor, so the cloud context is live before any
+            // processor or operation below can be called.
             cloudContext.Register();
 
             serviceFactory = ServiceFactory.Instance;
 
+            // The returned subscription is the only handle for unregistering the processor, so it
+            // is kept for Dispose.
             zReportTaskProcessorSubscription = PluginContext.Operations
                 .RegisterChequeTaskProcessor(new ZReportTaskProcessor());
+            // Other plugins call this by the pair "ZReportExportPlugin"/"ManualExport" with a
+            // four-field tuple; renaming either string or reordering the tuple breaks those
+            // callers.
             PluginContext.Operations.RegisterExternalOperation<(DateTime, string, int, Guid), bool>(typeof(ZReportExportPlugin).Name, "ManualExport", data => ManualExport(data.Item1, data.Item2, data.Item3, data.Item4));
         }
 
         /// <inheritdoc />
         public void Dispose()
         {
+            // Disposal follows construction order, with the service factory released last because
+            // the processor callbacks still reach it.
             cloudContext.Dispose();
 
             zReportTaskProcessorSubscription?.Dispose();
@@ -56,6 +66,8 @@ namespace Brarovo.Front.Api.ZReportExport
         {
             Log.Info($"Manual z-report export. Request date: {requestDate}, Caller plugin name: {callerPluginName}, Caller plugin module id: {callerPluginModuleId}, Terminal id: {callerTerminalId}");
 
+            // Looks up the stored record by date, so a manual export can only resend a day whose
+            // BeforeZReport already saved data.
             var zReport = ServiceFactory.Instance.Storage.GetZReportInfo(requestDate);
 
             if (zReport == null)
@@ -67,6 +79,8 @@ namespace Brarovo.Front.Api.ZReportExport
             var exportString = ZReportInfoHelper.BuildExportString(zReport);
 
             var exportFileName = ZReportInfoHelper.BuildFileName(zReport);
+            // A null file name means the serial or session number was missing; nothing is uploaded
+            // then.
             if (exportFileName == null)
             {
                 Log.Error($"ManualExport. Can't build filename for requested date. Request date: {requestDate}");
@@ -75,6 +89,8 @@ namespace Brarovo.Front.Api.ZReportExport
 
             var exportPath = ZReportInfoHelper.BuildPath(zReport, ServiceFactory.Instance.ConfigService.ExportPath);
 
+            // The SFTP service is used here without the null check done in AfterZReport, and the
+            // upload runs synchronously so the caller gets its result.
             return ServiceFactory.Instance.SftpReportExport.Export(exportString, exportFileName, exportPath);
         }
     }

@@ -6,10 +6,14 @@ using Brarovo.Front.Api.ZReportExport.Models;
 
 namespace Brarovo.Front.Api.ZReportExport
 {
+    /// <summary>
+    /// Представляет вспомогательные методы для обработки объекта <see cref="ZReportInfo"/>.
+    /// </summary>
     internal static class ZReportInfoHelper
     {
         private static readonly ILog Log = PluginContext.Log;
 
+        // Значения по умолчанию
         private const char DefaultDelimiter = ' ';
         private const char DefaultFilenameDelimiter = '_';
 
@@ -23,9 +27,15 @@ namespace Brarovo.Front.Api.ZReportExport
         private const string DefaultIntFormat = "D";
         private const string DefaultDoubleFormat = "G";
 
+        /// <summary>
+        /// Width of the serial number part of the file name, left-padded with zeros.
+        /// </summary>
         private const int DefaultFilenameSerialNumberLength = 14;
         private const int DefaultKkmRegNumberLength = 16;
 
+        /// <summary>
+        /// Null dates become "N/A" so a missing value still fills its fixed-width column.
+        /// </summary>
         public static string GetDateValueOrDefault(this DateTime? value,
              string format = DefaultDateFormat,
              string defaultValue = DefaultStringValue)
@@ -63,12 +73,18 @@ namespace Brarovo.Front.Api.ZReportExport
             return value ?? defaultValue;
         }
 
+        /// <summary>
+        /// Turns currency units into hundredths; null stays null. Example: 12.5 becomes 1250.
+        /// </summary>
         public static double? ConvertToCoins(this double? value)
         {
             const int hundred = 100;
             return value * hundred; 
         }
 
+        /// <summary>
+        /// Keeps the rightmost characters. Example: "ABCDEFG" trimmed to 4 gives "DEFG".
+        /// </summary>
         public static string TrimToLength(this string valueString, int length)
         {
             if (valueString.Length <= length) return valueString;
@@ -85,6 +101,10 @@ namespace Brarovo.Front.Api.ZReportExport
             return builder;
         }
 
+        /// <summary>
+        /// Pads on the left to right-align the value; longer values are returned unchanged and will
+        /// shift every later column.
+        /// </summary>
         public static string CompleteStringToWidth(this string value, int length = 0, char completionSymbol = DefaultDelimiter)
         {
             if (length <= value.Length) return value;
@@ -92,6 +112,9 @@ namespace Brarovo.Front.Api.ZReportExport
             return new string(completionSymbol, completionLength) + value;
         }
 
+        /// <summary>
+        /// Формирует строку данных об отчете для экспорта.
+        /// </summary>
         public static string BuildExportString(ZReportInfo zReportInfo)
         {
             if (zReportInfo.StoreNumber == null)
@@ -101,6 +124,7 @@ namespace Brarovo.Front.Api.ZReportExport
 
             var exportStringBuilder = new StringBuilder();
 
+            // The first column is followed by two spaces, unlike the rest.
             exportStringBuilder.AppendWithDelimiter(zReportInfo.CallCpy.CompleteStringToWidth(ColumnsWidth.CallCpy), delimiterCount: 2);
             exportStringBuilder.AppendWithDelimiter(zReportInfo.StoreNumber.GetStringValueOrDefault().CompleteStringToWidth(ColumnsWidth.StoreNumber));
             exportStringBuilder.AppendWithDelimiter(zReportInfo.SerialNumber.GetStringValueOrDefault().CompleteStringToWidth(ColumnsWidth.SerialNumber));
@@ -116,15 +140,22 @@ namespace Brarovo.Front.Api.ZReportExport
             exportStringBuilder.AppendWithDelimiter(zReportInfo.NonCashPaymentsSum.GetDoubleValueOrDefault().CompleteStringToWidth(ColumnsWidth.NonCashPaymentsSum));
             exportStringBuilder.AppendWithDelimiter(zReportInfo.RegisterDateTime.GetDateValueOrDefault().CompleteStringToWidth(ColumnsWidth.RegisterDate));
             exportStringBuilder.AppendWithDelimiter(zReportInfo.RegisterDateTime.GetTimeValueOrDefault().CompleteStringToWidth(ColumnsWidth.RegisterTime));
+            // The registration number is trimmed first so that an overlong value keeps its last 16
+            // characters and its column width holds.
             exportStringBuilder.AppendWithDelimiter(zReportInfo.KkmRegistrationNumber.GetStringValueOrDefault().TrimToLength(DefaultKkmRegNumberLength).CompleteStringToWidth(ColumnsWidth.KkmRegistrationNumber));
             exportStringBuilder.AppendWithDelimiter(zReportInfo.SalesCount.GetIntValueOrDefault().CompleteStringToWidth(ColumnsWidth.SalesCount));
+            // The last column is closed by a newline instead of a space.
             exportStringBuilder.AppendWithDelimiter(zReportInfo.CashNumber.GetIntValueOrDefault().CompleteStringToWidth(ColumnsWidth.CashNumber), '\n');
 
             return exportStringBuilder.ToString();
         }
 
+        /// <summary>
+        /// Формирует имя файла для экспорта отчета.
+        /// </summary>
         public static string BuildFileName(ZReportInfo zReportInfo, char filenameDelimiter = DefaultFilenameDelimiter)
         {
+            // Both values go into the file name, so it cannot be built without them.
             if (zReportInfo.SerialNumber == null || zReportInfo.SessionNumber == null)
             {
                 Log.Error($"Can't get data from z-report info for filename. SerialNumber: {zReportInfo.SerialNumber}, SessionNumber: {zReportInfo.SessionNumber}");
@@ -132,10 +163,14 @@ namespace Brarovo.Front.Api.ZReportExport
             }
 
             var fileNameBuilder = new StringBuilder();
+            // Example: serial "123456" becomes "00000000123456"; serial "ABCDEFGHIJKLMNOP" becomes
+            // "CDEFGHIJKLMNOP".
             var fileSerialNumber = zReportInfo.SerialNumber
                 .TrimToLength(DefaultFilenameSerialNumberLength)
                 .CompleteStringToWidth(DefaultFilenameSerialNumberLength, '0');
             var fileSessionNumber = ((int)zReportInfo.SessionNumber).ToString("D4");
+            // The name uses today's date, not the register's date, so a manual export for an older
+            // date carries the date of the export day.
             var fileDateTime = DateTime.Today.ToString(DefaultDateFormat);
 
             fileNameBuilder.AppendWithDelimiter("Z1", filenameDelimiter);
@@ -148,6 +183,9 @@ namespace Brarovo.Front.Api.ZReportExport
             return fileNameBuilder.ToString();
         }
 
+        /// <summary>
+        /// Формирует путь для выгрузки отчета.
+        /// </summary>
         public static string BuildPath(ZReportInfo zReportInfo, string path)
         {
             if (zReportInfo.StoreNumber == null)
@@ -156,9 +194,13 @@ namespace Brarovo.Front.Api.ZReportExport
                 return path;
             }
 
+            // Puts each store's reports in a subfolder named after its store number.
             return Path.Combine(path, zReportInfo.StoreNumber);
         }
 
+        /// <summary>
+        /// Ширины колонок в экспортируемых данных.
+        /// </summary>
         private static class ColumnsWidth
         {
             public const int CallCpy = 4;

@@ -17,6 +17,8 @@ namespace Brarovo.Front.Api.ZReportExport
     {
         private readonly ILog Log = PluginContext.Log;
 
+        // Only these fields are requested from the register; a field left out of the list will
+        // not be filled in.
         private static readonly List<CashRegisterStatusField> CashRegisterStatusFields = new List<CashRegisterStatusField>
         {
             CashRegisterStatusField.SalesSumTotal, 
@@ -52,6 +54,10 @@ namespace Brarovo.Front.Api.ZReportExport
             return new BeforeDoCheckActionResult();
         }
 
+        /// <summary>
+        /// Removes stored records older than today minus the configured number of days. Example: a
+        /// limit of 30 on the 31st keeps records from the 1st onward.
+        /// </summary>
         public void DeleteExpiredReports()
         {
             var storageDaysLimit = ServiceFactory.Instance.ConfigService.StorageDaysLimit;
@@ -59,6 +65,10 @@ namespace Brarovo.Front.Api.ZReportExport
             ServiceFactory.Instance.Storage.DeleteExpiredReports(deleteReportsDate);
         }
 
+        /// <summary>
+        /// Runs before the shift closes, while the register still holds the shift totals, and saves
+        /// them for AfterZReport to export.
+        /// </summary>
         public void BeforeZReport(ICashRegisterInfo device, decimal cashRest, IUser authUser, IViewManager viewManager)
         {
             Log.Info("BeforeZReport started");
@@ -93,11 +103,15 @@ namespace Brarovo.Front.Api.ZReportExport
                     CashNumber = cashRegisterNumber
                 };
 
+                // Saves by insert or update, so rerunning the close on the same day replaces the
+                // earlier totals.
                 ServiceFactory.Instance.Storage.InsertOrUpdate(zReportInfo);
             }
             catch (Exception ex) // Данный код только для логирования. Обработка исключений остается для core части 
             {
                 Log.Error("Error occurred while working with info from cash register", ex);
+                // The exception is rethrown after logging, so a failed read is reported to the
+                // host and not silently ignored.
                 throw;
             }
 
@@ -118,6 +132,7 @@ namespace Brarovo.Front.Api.ZReportExport
 
         public void AfterZReport(ICashRegisterInfo device, PostResult result, IUser authUser, IViewManager viewManager)
         {
+            // An unsuccessful close exports nothing and keeps old records.
             if (!result.Success)
             {
                 Log.Warn("AfterZReport is skipped because session closing was not successful. PostResult.Success is false");
@@ -126,6 +141,8 @@ namespace Brarovo.Front.Api.ZReportExport
 
             Log.Info("AfterZReport is started");
 
+            // Looks up by today's date, which assumes the close finishes on the same calendar day
+            // as BeforeZReport.
             var requestDate = DateTime.Today;
             var exportReport = ServiceFactory.Instance.Storage.GetZReportInfo(requestDate);
 
@@ -190,10 +207,13 @@ namespace Brarovo.Front.Api.ZReportExport
             else
             {
                 Log.Info("AfterZReport. ZReport sftp export started");
+                // The upload is not awaited, so closing the shift does not wait on the network;
+                // its result and any failure are not seen here.
                 Task.Run(() => { sftpExportService.Export(exportString, exportFileName, exportPath); });
             }
 
             Log.Info("AfterZReport. Deleting expired reports started");
+            // Purging runs even when no export was started.
             DeleteExpiredReports();
 
             Log.Info("AfterZReport is finished");

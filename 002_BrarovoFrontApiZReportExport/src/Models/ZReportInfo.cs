@@ -86,5 +86,13 @@ namespace Brarovo.Front.Api.ZReportExport.Models
         public string KkmRegistrationNumber { get; set; }
         public int? SalesCount { get; set; }
         public int? CashNumber { get; set; }
+
+        /// <summary>
+        /// A copy of the record; every value is a number, a date or a string, so none is shared.
+        /// </summary>
+        public ZReportInfo Clone()
+        {
+            return (ZReportInfo)MemberwiseClone();
+        }
     }
 }

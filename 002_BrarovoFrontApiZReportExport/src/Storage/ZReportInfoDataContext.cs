@@ -4,7 +4,6 @@ using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Data.SqlServerCe;
 using System.Linq;
-using Brarovo.Front.Api.V8.Data.Common;
 
 namespace Brarovo.Front.Api.ZReportExport.Storage
 {
