@@ -14,6 +14,7 @@ namespace Brarovo.Front.Api.ZReportExport
     public sealed class ZReportExportPlugin : IFrontPlugin
     {
         private readonly IDisposable zReportTaskProcessorSubscription;
+        private readonly IDisposable manualExportSubscription;
 
         private readonly CloudContext cloudContext = new CloudContext();
         private readonly ServiceFactory serviceFactory; 
@@ -36,7 +37,7 @@ namespace Brarovo.Front.Api.ZReportExport
             // Other plugins call this by the pair "ZReportExportPlugin"/"ManualExport" with a
             // four-field tuple; renaming either string or reordering the tuple breaks those
             // callers.
-            PluginContext.Operations.RegisterExternalOperation<(DateTime, string, int, Guid), bool>(typeof(ZReportExportPlugin).Name, "ManualExport", data => ManualExport(data.Item1, data.Item2, data.Item3, data.Item4));
+            manualExportSubscription = PluginContext.Operations.RegisterExternalOperation<(DateTime, string, int, Guid), bool>(typeof(ZReportExportPlugin).Name, "ManualExport", data => ManualExport(data.Item1, data.Item2, data.Item3, data.Item4));
         }
 
         /// <inheritdoc />
@@ -47,6 +48,7 @@ namespace Brarovo.Front.Api.ZReportExport
             cloudContext.Dispose();
 
             zReportTaskProcessorSubscription?.Dispose();
+            manualExportSubscription?.Dispose();
             serviceFactory.Dispose();
         }
 
