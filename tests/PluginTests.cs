@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Data.SqlServerCe;
 using System.Text;
 using System.Threading;
+using Brarovo.Front.Api;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.ZReportExport;
@@ -83,21 +84,36 @@ namespace Tests
             OfdKkmRegistrationNumber = "0001234567890123"
         };
 
-        private static string ReadUploaded(string path, string expected)
+        private string UploadPath => $"upload/{loaded.StoreNumber}/Z1_R0000000001234_0007_{Today:yyyyMMdd}.rfs";
+
+        private static T OnSftpServer<T>(Func<SftpClient, T> work)
         {
             var settings = ConfigurationManager.AppSettings;
             using (var sftp = new SftpClient(settings["Hostname"], int.Parse(settings["Port"]), settings["Username"], settings["Password"]))
             {
                 sftp.Connect();
-                string uploaded = null;
-                for (var attempt = 0; attempt < 50 && uploaded != expected; attempt++)
-                {
-                    if (sftp.Exists(path))
-                        uploaded = Encoding.GetEncoding(1251).GetString(sftp.ReadAllBytes(path));
-                    Thread.Sleep(200);
-                }
-                return uploaded;
+                return work(sftp);
             }
+        }
+
+        /// <summary>
+        /// Waits up to ten seconds for a background step to make the wanted value.
+        /// </summary>
+        private static T WaitFor<T>(Func<T> read, T wanted)
+        {
+            var value = read();
+            for (var attempt = 0; attempt < 50 && !Equals(value, wanted); attempt++)
+            {
+                Thread.Sleep(200);
+                value = read();
+            }
+            return value;
+        }
+
+        private string LogText()
+        {
+            lock (loaded.Log)
+                return loaded.Log.ToString();
         }
 
         [Fact]
@@ -119,7 +135,36 @@ namespace Tests
             Assert.Equal(1, saved.RefundsCount);
             Assert.Null(ServiceFactory.Instance.Storage.GetZReportInfo(expired));
             var expected = ZReportInfoHelper.BuildExportString(saved);
-            Assert.Equal(expected, ReadUploaded($"upload/{loaded.StoreNumber}/Z1_R0000000001234_0007_{Today:yyyyMMdd}.rfs", expected));
+            Assert.Equal(expected, WaitFor(() => OnSftpServer(sftp => sftp.Exists(UploadPath) ? Encoding.GetEncoding(1251).GetString(sftp.ReadAllBytes(UploadPath)) : null), expected));
+        }
+
+        [Fact]
+        public void ManualExportUploadsTheRecordOfTheDateAndFailsWithoutOne()
+        {
+            OnSftpServer(sftp => { sftp.DeleteFile(UploadPath); return 0; });
+
+            Assert.True((bool)PluginContext.Operations.InvokeExternalOperation(typeof(ZReportExportPlugin).Name, "ManualExport", Today, "Tests", 1, Guid.NewGuid()));
+            Assert.True(OnSftpServer(sftp => sftp.Exists(UploadPath)));
+            Assert.False((bool)PluginContext.Operations.InvokeExternalOperation(typeof(ZReportExportPlugin).Name, "ManualExport", Today.AddDays(-100), "Tests", 1, Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void CloudExportSendsTheSavedRecordAndNothingWithoutOne()
+        {
+            loaded.Host.Run($"cloud-export {Today.AddDays(-100):yyyy-MM-dd}");
+            loaded.Host.Run($"cloud-export {Today:yyyy-MM-dd}");
+
+            const string route = "CallWeb /api/internal/exchange/z-report-export ";
+            var notFound = $"ZReportExport. Z-report information for requested date is not found. Request date: {Today.AddDays(-100)}";
+            Assert.True(WaitFor(() => LogText().Contains(notFound) && LogText().Contains(route), true));
+            var calls = LogText().Split('\n').Where(line => line.Contains(route)).ToArray();
+            var sent = JsonConvert.DeserializeObject<ZReportInfoRequest>(Assert.Single(calls).Split(new[] { route }, StringSplitOptions.None)[1]);
+            var saved = ServiceFactory.Instance.Storage.GetZReportInfo(Today);
+            Assert.Equal("0099", sent.CallCpy);
+            Assert.Equal(saved.SalesSum, sent.SalesSum);
+            Assert.Equal(saved.RegisterDateTime, sent.RegisterDateTime);
+            Assert.Equal(loaded.StoreNumber, sent.StoreNumber);
+            Assert.Equal("ИНН7701234567", sent.TaxPayerId);
         }
 
         [Fact]

@@ -46,6 +46,11 @@ namespace Brarovo.Front.Api.CloudApi.Client
             }
         }
 
+        /// <summary>
+        /// Delivers a cloud request, its body in JSON, to the registered operation of that name.
+        /// </summary>
+        public static void Deliver(string operationName, string body) => Operations[operationName](body);
+
         public void Dispose()
         {
             foreach (var name in registeredNames)

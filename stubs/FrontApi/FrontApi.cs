@@ -50,6 +50,11 @@ namespace Brarovo.Front.Api
         /// </summary>
         IDisposable RegisterExternalOperation<TInput, TOutput>(string pluginName, string operationName, Func<TInput, TOutput> operation);
 
+        /// <summary>
+        /// Calls another plug-in's external operation with the fields of its input.
+        /// </summary>
+        object InvokeExternalOperation(string pluginName, string operationName, params object[] args);
+
         IRestaurant GetHostRestaurant();
         ICredentials GetDefaultCredentials();
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Brarovo.Front.Api;
+using Brarovo.Front.Api.CloudApi.Client;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Security;
@@ -51,18 +52,15 @@ namespace FrontHost
 
         public void Run(string command)
         {
-            switch (command)
-            {
-                case "zreport":
-                    CloseSession(true);
-                    break;
-                case "zreport failed":
-                    CloseSession(false);
-                    break;
-                default:
-                    Console.WriteLine("Commands: zreport, zreport failed, quit");
-                    break;
-            }
+            var words = command.Split(' ');
+            if (command == "zreport" || command == "zreport failed")
+                CloseSession(command == "zreport");
+            else if (words[0] == "manual-export" && words.Length == 2)
+                Console.WriteLine(PluginContext.Operations.InvokeExternalOperation(typeof(ZReportExportPlugin).Name, "ManualExport", DateTime.Parse(words[1]), "FrontHost", 0, Guid.Empty));
+            else if (words[0] == "cloud-export" && words.Length == 2)
+                CloudContext.Deliver("RequestZReportExport", $"{{\"exportDate\": \"{words[1]}\"}}");
+            else
+                Console.WriteLine("Commands: zreport, zreport failed, manual-export yyyy-MM-dd, cloud-export yyyy-MM-dd, quit");
         }
 
         /// <summary>
@@ -91,6 +89,9 @@ namespace FrontHost
             ExternalOperations[key] = fields => operation((TInput)Activator.CreateInstance(typeof(TInput), fields));
             return new Registration(() => ExternalOperations.Remove(key));
         }
+
+        public object InvokeExternalOperation(string pluginName, string operationName, params object[] args) =>
+            ExternalOperations[pluginName + "/" + operationName](args);
 
         public IRestaurant GetHostRestaurant() => ReadTerminal();
 
