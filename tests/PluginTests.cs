@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Data.SqlServerCe;
 using System.Text;
 using System.Threading;
 using Brarovo.Front.Api;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Brarovo.Front.Api;
 using Brarovo.Front.Api.CloudApi.Client;
