@@ -194,8 +194,9 @@ namespace Brarovo.Front.Api.ZReportExport
                 return path;
             }
 
-            // Puts each store's reports in a subfolder named after its store number.
-            return Path.Combine(path, zReportInfo.StoreNumber);
+            // Puts each store's reports in a subfolder named after its store number. The path is on
+            // the sftp server, so it is separated with '/'.
+            return Path.Combine(path, zReportInfo.StoreNumber).Replace(Path.DirectorySeparatorChar, '/');
         }
 
         /// <summary>

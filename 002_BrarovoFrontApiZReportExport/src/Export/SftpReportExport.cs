@@ -68,9 +68,8 @@ namespace Brarovo.Front.Api.ZReportExport.Export
                     {
                         if (!sftpClient.Exists(path))
                             sftpClient.CreateDirectory(path);
-                        // Path.Combine uses the Windows separator, so a nested path such as
-                        // "out\\file.txt" is sent as a single name with a backslash in it.
-                        pathToWrite = Path.Combine(path, fileName);
+                        // The server separates names with '/', whatever the local separator is.
+                        pathToWrite = Path.Combine(path, fileName).Replace(Path.DirectorySeparatorChar, '/');
                     }
 
                     // Files are written as Windows-1251 text, so characters outside that code page
