@@ -41,7 +41,7 @@ namespace System.Data.SqlServerCe
     /// <summary>
     /// Runs T-SQL on the connection; SELECT TOP n is run as SQLite's LIMIT n.
     /// </summary>
-    public sealed class SqlCeCommand
+    public sealed class SqlCeCommand : IDisposable
     {
         private static readonly Regex SelectTop = new Regex(@"^\s*SELECT\s+TOP\s+(\d+)\s+(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private readonly string commandText;
@@ -67,6 +67,11 @@ namespace System.Data.SqlServerCe
                     throw new SqlCeException(ex.Message, ex);
                 }
             }
+        }
+
+        // Each run opens and closes its own SQLite command, so nothing is held between runs.
+        public void Dispose()
+        {
         }
     }
 

@@ -52,16 +52,18 @@ namespace Brarovo.Front.Api.ZReportExport.Storage
         {
             ExecuteDatabaseOperation(() =>
             {
-                var checkCommand = new SqlCeCommand(CheckTableIsExistsCommand, connection);
-                try
+                using (var checkCommand = new SqlCeCommand(CheckTableIsExistsCommand, connection))
                 {
-                    checkCommand.ExecuteNonQuery();
-                }
-                catch (SqlCeException)
-                {
-                    Log.Warn("ZReports table is not exist. Creating new table");
-                    var command = new SqlCeCommand(CreateTableCommand, connection);
-                    command.ExecuteNonQuery();
+                    try
+                    {
+                        checkCommand.ExecuteNonQuery();
+                    }
+                    catch (SqlCeException)
+                    {
+                        Log.Warn("ZReports table is not exist. Creating new table");
+                        using (var command = new SqlCeCommand(CreateTableCommand, connection))
+                            command.ExecuteNonQuery();
+                    }
                 }
             });
         }
