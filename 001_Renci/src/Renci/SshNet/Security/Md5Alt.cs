@@ -115,14 +115,11 @@ namespace Renci.SshNet.Security
             // BitConverter follows the machine's byte order, so this length field and the digest
             // words below come out little-endian only on little-endian hardware.
             Accumulate(BitConverter.GetBytes(bitCount), 0, 8);
-            // Md5S33 is 16 here, the digest length in bytes. The same constant also serves as a
-            // shift amount and a word offset.
-            byte[] hash = new byte[Md5S33];
+            byte[] hash = new byte[16];
             Array.Copy(BitConverter.GetBytes(_a), 0, hash, 0, 4);
             Array.Copy(BitConverter.GetBytes(_b), 0, hash, 4, 4);
             Array.Copy(BitConverter.GetBytes(_c), 0, hash, 8, 4);
-            // Md5S12 is 12 here, the byte offset of the fourth digest word.
-            Array.Copy(BitConverter.GetBytes(_d), 0, hash, Md5S12, 4);
+            Array.Copy(BitConverter.GetBytes(_d), 0, hash, 12, 4);
             return hash;
         }
 
@@ -219,14 +216,13 @@ namespace Renci.SshNet.Security
             uint b = this._b;
             uint c = this._c;
             uint d = this._d;
-            // Offsets Md5S12, Md5S33 and Md5S24 stand for the byte offsets 12, 16 and 20. Words
-            // are read in the machine's byte order.
+            // Words are read in the machine's byte order.
             uint x0 = BitConverter.ToUInt32(buffer, offset + 0);
             uint x1 = BitConverter.ToUInt32(buffer, offset + 4);
             uint x2 = BitConverter.ToUInt32(buffer, offset + 8);
-            uint x3 = BitConverter.ToUInt32(buffer, offset + Md5S12);
-            uint x4 = BitConverter.ToUInt32(buffer, offset + Md5S33);
-            uint x5 = BitConverter.ToUInt32(buffer, offset + Md5S24);
+            uint x3 = BitConverter.ToUInt32(buffer, offset + 12);
+            uint x4 = BitConverter.ToUInt32(buffer, offset + 16);
+            uint x5 = BitConverter.ToUInt32(buffer, offset + 20);
             uint x6 = BitConverter.ToUInt32(buffer, offset + 24);
             uint x7 = BitConverter.ToUInt32(buffer, offset + 28);
             uint x8 = BitConverter.ToUInt32(buffer, offset + 32);
