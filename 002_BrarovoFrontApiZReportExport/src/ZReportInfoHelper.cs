@@ -78,8 +78,7 @@ namespace Brarovo.Front.Api.ZReportExport
         /// </summary>
         public static double? ConvertToCoins(this double? value)
         {
-            const int hundred = 100;
-            return value * hundred; 
+            return value * 100;
         }
 
         /// <summary>
